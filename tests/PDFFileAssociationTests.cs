@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using Microsoft.Win32;
+using PDFFileAssociation;
+using Xunit;
+
+namespace Tests
+{
+    // Works on HKEY_CLASSES_ROOT (Mono's own registry here); each test removes the keys it made.
+    public class PDFFileAssociationTests : IDisposable
+    {
+        const string Extension = ".pdf";
+        const string ProgId = "PDFEditor.pdf";
+        readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        readonly string startFolder = Environment.CurrentDirectory;
+
+        public PDFFileAssociationTests()
+        {
+            Dispose();
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            Environment.CurrentDirectory = startFolder;
+            Registry.ClassesRoot.DeleteSubKeyTree(Extension, false);
+            Registry.ClassesRoot.DeleteSubKeyTree(ProgId, false);
+        }
+
+        static object Value(string key) => Registry.ClassesRoot.OpenSubKey(key)?.GetValue("");
+
+        int RunMainIn(string dir)
+        {
+            Environment.CurrentDirectory = dir;
+            return (int)typeof(Program).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
+        }
+
+        [Fact]
+        public void FirstRunAssociatesPdfWithTheEditorInTheCurrentFolder()
+        {
+            var dir = Directory.CreateDirectory(folder).FullName;
+
+            Assert.Equal(1, RunMainIn(dir));
+
+            Assert.Equal(ProgId, Value(Extension));
+            Assert.Equal("PDF文件", Value(ProgId));
+            Assert.Equal(dir + "\\pdfAssociation.ico", Value(ProgId + "\\DefaultIcon"));
+            Assert.Equal("open", Value(ProgId + "\\shell"));
+            Assert.Equal("\"" + dir + "\\PDFEditor.WPF.exe\" \"%1\"", Value(ProgId + "\\shell\\open\\command"));
+            Assert.True(Program.CheckReg(Extension, dir + "\\PDFEditor.WPF.exe", ProgId));
+        }
+
+        [Fact]
+        public void AnAssociationInPlaceIsKeptAndOneForAnotherProgramIsRewritten()
+        {
+            var exe = folder + "\\PDFEditor.WPF.exe";
+            Program.SaveReg(Extension, exe, ProgId, "kept.ico", "kept");
+
+            RunMainIn(folder);
+            Assert.Equal("kept", Value(ProgId));
+
+            Program.SaveReg(Extension, "other.exe", ProgId, "kept.ico", "kept");
+            Assert.False(Program.CheckReg(Extension, exe, ProgId));
+
+            RunMainIn(folder);
+            Assert.Equal("PDF文件", Value(ProgId));
+            Assert.True(Program.CheckReg(Extension, exe, ProgId));
+        }
+
+        [Fact]
+        public void DelRegClearsTheAssociationAndSetFileOpenAppSetsPdfFile()
+        {
+            Program.SaveReg(Extension, "editor.exe", ProgId, "a.ico", "PDF");
+
+            Program.DelReg(Extension, "editor.exe", ProgId, "a.ico", "PDF");
+            Assert.False(Program.CheckReg(Extension, "editor.exe", ProgId));
+            Assert.Equal("", Value(Extension));
+
+            Program.SetFileOpenApp(Extension, "editor.exe", "a.ico");
+            Assert.Equal("pdffile", Value(Extension));
+            Assert.Equal("a.ico", Value(Extension + "\\pdffile\\DefaultIcon"));
+            Assert.Equal("editor.exe \"%1\"", Value(Extension + "\\pdffile\\shell\\open\\command"));
+        }
+    }
+}
