@@ -279,12 +279,12 @@ namespace DradaVio.Utils
             // address.
             if (addresses != null && addresses.Length > 0)
             {
-                DBHelper.SetMachineInfo(dbFolder, nameof(GetIPAddress), addresses[0]);
+                DBHelper.SetMachineInfo(dbFolder, nameof(IPAddress), addresses[0]);
                 return addresses[0];
             }
 
             // When no adapter matches, an empty string is stored and returned instead of null.
-            DBHelper.SetMachineInfo(dbFolder, nameof(GetIPAddress), "");
+            DBHelper.SetMachineInfo(dbFolder, nameof(IPAddress), "");
             return "";
         }
 
