@@ -49,6 +49,8 @@ namespace DradaVio
             try
             {
                 service.ReportAppLaunch(appName, appVersion, channelName.ToString(), firstInstall, lastUpdate, dbFolderName,isVip, isActiveTag);
+                service.ReportOldRecords();
+                ReportHeatbeat();
             }
             catch (Exception e)
             {
@@ -295,8 +297,8 @@ namespace DradaVio
             {
                 foreach (var tr in table)
                 {
-                    var param = JsonConvert.DeserializeObject<BelviLixAnalysisParamModel>(tr);
-                    PostClient.Instance.Post(param, this.factory._dbFolder);
+                    var param = JsonConvert.DeserializeObject<BelviLixAnalysisParamModel>(tr, PostClient.StoreSettings);
+                    PostClient.Instance.Post(param, this.factory._dbFolder, PostClient.MsgKind.ReSend);
                 }
             }
         }

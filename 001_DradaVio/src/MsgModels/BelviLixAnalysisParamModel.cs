@@ -14,9 +14,9 @@ using Newtonsoft.Json;
 namespace DradaVio.MsgModels;
 
 /// <summary>
-/// With default settings, deserializing into this type works only when "ep" is null or absent,
-/// because Newtonsoft.Json cannot create an interface instance without a converter or type-name
-/// handling. Value-type members such as "et" and "v" are always written, 0 or false when unset.
+/// Records kept in the local store are written and read with PostClient.StoreSettings, whose
+/// type-name handling lets "ep" be read back as its payload's type. Value-type members such as
+/// "et" and "v" are always written, 0 or false when unset.
 /// </summary>
 [JsonObject]
 public class BelviLixAnalysisParamModel {

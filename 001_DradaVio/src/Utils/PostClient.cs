@@ -19,6 +19,8 @@ using System.Text;
 using System.IO.Compression;
 using DradaVio;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+using System.Reflection;
 
 namespace DradaVio.Utils
 {
@@ -67,6 +69,31 @@ namespace DradaVio.Utils
                 return instance;
             }
         }
+        /// <summary>
+        /// How a record is written to and read back from the local store: the payload under "ep"
+        /// keeps its type, and the Param pairs, which the wire format merges in rather than writes,
+        /// are kept, so a record read back sends like a new one.
+        /// </summary>
+        internal static readonly JsonSerializerSettings StoreSettings = new JsonSerializerSettings
+        {
+            TypeNameHandling = TypeNameHandling.Auto,
+            ContractResolver = new StoreContractResolver()
+        };
+
+        class StoreContractResolver : DefaultContractResolver
+        {
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+            {
+                var property = base.CreateProperty(member, memberSerialization);
+                if (property.PropertyName == "Param")
+                {
+                    property.Ignored = false;
+                    property.Writable = true;
+                }
+                return property;
+            }
+        }
+
         /// <summary>
         /// The event starts signaled, so the worker's first wait returns at once.
         /// </summary>
@@ -124,7 +151,7 @@ namespace DradaVio.Utils
                         if (postResult && msgKind == MsgKind.ReSend)
                         {
                             // The stored entry is identified by the record's serialized JSON text.
-                            DBHelper.DeleteUploadFailString(JsonConvert.SerializeObject(tobeSend), dbFolder);
+                            DBHelper.DeleteUploadFailString(JsonConvert.SerializeObject(tobeSend, StoreSettings), dbFolder);
                         }
 
                         if (msgKind == MsgKind.Health)
@@ -134,7 +161,7 @@ namespace DradaVio.Utils
                         if (!postResult && msgKind == MsgKind.FirstSend)
                         {
                             //要把发送不成功的信息保存起来
-                            DBHelper.SetUploadFailString(JsonConvert.SerializeObject(tobeSend), dbFolder);
+                            DBHelper.SetUploadFailString(JsonConvert.SerializeObject(tobeSend, StoreSettings), dbFolder);
                         }
                     });
                 }
@@ -241,14 +268,13 @@ namespace DradaVio.Utils
         }
         Thread postThread;
         /// <summary>
-        /// Only FirstSend and Health kinds are created here, chosen by whether the event name is
-        /// exactly "Health".
+        /// Queues a record as FirstSend, or as the kind given (ReSend for records read back from the
+        /// store); a record whose event name is exactly "Health" goes in as Health.
         /// </summary>
-        public void Post(BelviLixAnalysisParamModel obj,string dbFolder)
+        public void Post(BelviLixAnalysisParamModel obj,string dbFolder, MsgKind msgKind = MsgKind.FirstSend)
         {
             lock (lockObj)
             {
-                MsgKind msgKind = MsgKind.FirstSend;
                 if (obj.EventName == "Health")
                 {
                     msgKind = MsgKind.Health;
