@@ -11,18 +11,20 @@ namespace Tests
     {
         const string Extension = ".pdf";
         const string ProgId = "PDFEditor.pdf";
-        readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
         readonly string startFolder = Environment.CurrentDirectory;
 
-        public PDFFileAssociationTests()
-        {
-            Dispose();
-            Directory.CreateDirectory(folder);
-        }
+        public PDFFileAssociationTests() => RemoveAssociation();
 
         public void Dispose()
         {
             Environment.CurrentDirectory = startFolder;
+            Directory.Delete(folder);
+            RemoveAssociation();
+        }
+
+        static void RemoveAssociation()
+        {
             Registry.ClassesRoot.DeleteSubKeyTree(Extension, false);
             Registry.ClassesRoot.DeleteSubKeyTree(ProgId, false);
         }
@@ -38,7 +40,7 @@ namespace Tests
         [Fact]
         public void FirstRunAssociatesPdfWithTheEditorInTheCurrentFolder()
         {
-            var dir = Directory.CreateDirectory(folder).FullName;
+            var dir = folder;
 
             Assert.Equal(1, RunMainIn(dir));
 
