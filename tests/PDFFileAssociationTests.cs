@@ -31,25 +31,23 @@ namespace Tests
 
         static object Value(string key) => Registry.ClassesRoot.OpenSubKey(key)?.GetValue("");
 
-        int RunMainIn(string dir)
+        int RunMainInFolder()
         {
-            Environment.CurrentDirectory = dir;
+            Environment.CurrentDirectory = folder;
             return (int)typeof(Program).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
         }
 
         [Fact]
         public void FirstRunAssociatesPdfWithTheEditorInTheCurrentFolder()
         {
-            var dir = folder;
-
-            Assert.Equal(1, RunMainIn(dir));
+            Assert.Equal(1, RunMainInFolder());
 
             Assert.Equal(ProgId, Value(Extension));
             Assert.Equal("PDF文件", Value(ProgId));
-            Assert.Equal(dir + "\\pdfAssociation.ico", Value(ProgId + "\\DefaultIcon"));
+            Assert.Equal(folder + "\\pdfAssociation.ico", Value(ProgId + "\\DefaultIcon"));
             Assert.Equal("open", Value(ProgId + "\\shell"));
-            Assert.Equal("\"" + dir + "\\PDFEditor.WPF.exe\" \"%1\"", Value(ProgId + "\\shell\\open\\command"));
-            Assert.True(Program.CheckReg(Extension, dir + "\\PDFEditor.WPF.exe", ProgId));
+            Assert.Equal("\"" + folder + "\\PDFEditor.WPF.exe\" \"%1\"", Value(ProgId + "\\shell\\open\\command"));
+            Assert.True(Program.CheckReg(Extension, folder + "\\PDFEditor.WPF.exe", ProgId));
         }
 
         [Fact]
@@ -58,13 +56,13 @@ namespace Tests
             var exe = folder + "\\PDFEditor.WPF.exe";
             Program.SaveReg(Extension, exe, ProgId, "kept.ico", "kept");
 
-            RunMainIn(folder);
+            RunMainInFolder();
             Assert.Equal("kept", Value(ProgId));
 
             Program.SaveReg(Extension, "other.exe", ProgId, "kept.ico", "kept");
             Assert.False(Program.CheckReg(Extension, exe, ProgId));
 
-            RunMainIn(folder);
+            RunMainInFolder();
             Assert.Equal("PDF文件", Value(ProgId));
             Assert.True(Program.CheckReg(Extension, exe, ProgId));
         }
