@@ -58,8 +58,10 @@ namespace Tests
             var memTotal = ulong.Parse(Regex.Match(File.ReadLines("/proc/meminfo").First(v => v.StartsWith("MemTotal:")), @"\d+").Value);
 
             Assert.Equal(Math.Ceiling(memTotal / 1024 / 1024d) + "GB", reader.PhysicalMemory);
-            Assert.Equal(wmi.ReadByWMI<string>("root\\cimv2", "Win32_OperatingSystem", "Version") + "-"
-                + wmi.ReadByWMI<string>("root\\cimv2", "Win32_OperatingSystem", "OSArchitecture"), reader.OSVersion);
+            var version = wmi.ReadByWMI<string>("root\\cimv2", "Win32_OperatingSystem", "Version");
+            var architecture = wmi.ReadByWMI<string>("root\\cimv2", "Win32_OperatingSystem", "OSArchitecture");
+
+            Assert.Equal(version + "-" + architecture, reader.OSVersion);
             Assert.Equal(machine.MachineGuid, reader.MachineGUID);
             Assert.False(string.IsNullOrEmpty(reader.IPAddress));
 
@@ -67,7 +69,7 @@ namespace Tests
             {
                 ("Manufacturer", reader.DeviceBrand), ("Model", reader.DeviceModels), ("TotalPhysicalMemory", (memTotal * 1024).ToString()),
                 ("ScreenHeight", reader.ScreenHeight.ToString()), ("ScreenWidth", reader.ScreenWidth.ToString()),
-                ("Version", wmi.ReadByWMI<string>("root\\cimv2", "Win32_OperatingSystem", "Version")),
+                ("Version", version), ("OSArchitecture", architecture),
                 ("IPAddress", reader.IPAddress), ("UUID", reader.Uuid), ("MacAddress", reader.MACAddress),
                 ("ProcessorId", reader.CpuId), ("MachineGuid", reader.MachineGUID),
             };
