@@ -5,9 +5,12 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using DradaVio.MsgModels;
 using DradaVio.Utils;
 using LiteDB;
 using Microsoft.Win32;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Tests
@@ -145,6 +148,16 @@ namespace Tests
             }
             Assert.Null(PostClient.GZipCompressString(""));
             Assert.Null(PostClient.GZipCompressString(null));
+        }
+
+        [Fact]
+        public void LoginIdAndVipExpiryOfARecordReadBackFromJsonAreSentAgain()
+        {
+            var record = JsonConvert.DeserializeObject<BelviLixAnalysisParamModel>("{\"u\":{\"id\":\"42\",\"vd\":\"1767225600\"}}");
+
+            var user = JObject.FromObject(record)["u"];
+            Assert.Equal("42", (string)user["id"]);
+            Assert.Equal("1767225600", (string)user["vd"]);
         }
 
         [Fact]

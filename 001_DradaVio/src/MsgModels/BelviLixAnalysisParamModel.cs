@@ -92,7 +92,7 @@ public class BelviLixAnalysisParamModel {
 		///     当前登录ID
 		/// </summary>
 		[JsonProperty("id")]
-		public string LoginID { get; }
+		public string LoginID { get; set; }
 
 		/// <summary>
 		///     当前用户IP
@@ -104,7 +104,7 @@ public class BelviLixAnalysisParamModel {
 		///     到期时间戳
 		/// </summary>
 		[JsonProperty("vd")]
-		public string VIPDuration { get; }
+		public string VIPDuration { get; set; }
 
 		[JsonProperty("vf")]
 		public string VIPFunctions { get; set; }
