@@ -30,6 +30,7 @@ namespace DradaVio.Utils
         {
             CheckFolder(_dbFolder);
 
+            lock (DBLocker)
             using (var db = new LiteDatabase(savePath + $"/{_dbFolder}/MyData.db"))
             {
                 var col = db.GetCollection<UploadFailMsg>("UploadFailMsg");
@@ -54,6 +55,7 @@ namespace DradaVio.Utils
         {
             CheckFolder(_dbFolder);
 
+            lock (DBLocker)
             using (var db = new LiteDatabase($@"{savePath}/{_dbFolder}/MyData.db"))
             {
                 var col = db.GetCollection<Config>("Config");
@@ -87,6 +89,7 @@ namespace DradaVio.Utils
         {
             CheckFolder(_dbFolder);
 
+            lock (DBLocker)
             using (var db = new LiteDatabase($@"{savePath}/{_dbFolder}/MyData.db"))
             {
                 var col = db.GetCollection<Config>("Config");
@@ -112,6 +115,7 @@ namespace DradaVio.Utils
             CheckFolder(_dbFolder);
 
             long time;
+            lock (DBLocker)
             using (var db = new LiteDatabase($@"{savePath}/{_dbFolder}/MyData.db"))
             {
                 var col = db.GetCollection<Config>("Config");

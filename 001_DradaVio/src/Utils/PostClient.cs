@@ -30,6 +30,7 @@ namespace DradaVio.Utils
         const string url1 = "http://203.0.113.10";
         const string api = "/api/log/gzip/receive";
         object lockObj = new object();
+        static object instanceLock = new object();
         private static PostClient instance;
 
         /// <summary>
@@ -61,9 +62,12 @@ namespace DradaVio.Utils
         {
             get
             {
-                if (instance == null)
+                lock (instanceLock)
                 {
-                    instance = new PostClient();
+                    if (instance == null)
+                    {
+                        instance = new PostClient();
+                    }
                 }
 
                 return instance;
