@@ -82,7 +82,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable<ManagementBaseObject>
+    public class ManagementObjectCollection : IEnumerable<ManagementBaseObject>, IDisposable
     {
         readonly List<ManagementBaseObject> objects;
 
@@ -94,9 +94,13 @@ namespace System.Management
         public IEnumerator<ManagementBaseObject> GetEnumerator() => objects.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementClass
+    public class ManagementClass : IDisposable
     {
         readonly string className;
 
@@ -106,6 +110,10 @@ namespace System.Management
         }
 
         public ManagementObjectCollection GetInstances() => new ManagementObjectCollection(Machine.Instances(className));
+
+        public void Dispose()
+        {
+        }
     }
 
     public class ManagementObjectSearcher : IDisposable

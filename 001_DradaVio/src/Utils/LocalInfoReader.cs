@@ -88,12 +88,12 @@ namespace DradaVio.Utils
                 : "Select " + wmiObjProperty + " FROM " + wmiObjName + " where " + condition;
             try
             {
-                var searcher = new ManagementObjectSearcher(wmiScope, str);
-                var manObjs = searcher.Get();
+                using var searcher = new ManagementObjectSearcher(wmiScope, str);
+                using var manObjs = searcher.Get();
                 var tReturn = default(T);
                 foreach (var o in manObjs)
                 {
-                    var manObj = (ManagementObject) o;
+                    using var manObj = (ManagementObject) o;
                     var tempReturn = manObj[wmiObjProperty];
                     if (tempReturn == null)
                     {
@@ -353,11 +353,11 @@ namespace DradaVio.Utils
             string CPUId = "";
             try
             {
-                var searcher = new ManagementClass("Win32_Processor");
-                var managementObjectCollection = searcher.GetInstances();
+                using var searcher = new ManagementClass("Win32_Processor");
+                using var managementObjectCollection = searcher.GetInstances();
                 foreach (var managementBaseObject in managementObjectCollection)
                 {
-                    var processor = (ManagementObject) managementBaseObject;
+                    using var processor = (ManagementObject) managementBaseObject;
                     CPUId = processor.Properties["ProcessorId"].Value.ToString();
                     break;
                 }

@@ -9,8 +9,8 @@ namespace DradaVio.Utils;
 public class WMIReader {
 	public T ReadByWMI<T> (string wmiScope, string wmiObjName, string wmiObjProperty, string condition = null) {
 		string querySql = string.IsNullOrWhiteSpace(condition) ? $"Select {wmiObjProperty} FROM {wmiObjName}" : $"Select {wmiObjProperty} FROM {wmiObjName} where {condition}";
-		ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiScope, querySql);
-		ManagementObjectCollection resultCollection = searcher.Get();
+		using ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiScope, querySql);
+		using ManagementObjectCollection resultCollection = searcher.Get();
 		// 这里集合仅指望返回一条值
 		foreach (var result in resultCollection) {
 			object wmiValue = result[wmiObjProperty];
@@ -21,6 +21,7 @@ public class WMIReader {
 				result.Dispose();
 				return readResult;
 			}
+			result.Dispose();
 		}
 		return default;
 	}
