@@ -355,8 +355,16 @@ namespace DradaVio
         /// <param name="exception"></param>
         public void ReportException(string exception)
         {
-            var param = factory.GetModelByException(exception);
-            PostClient.Instance.Post(param, factory._dbFolder);
+            if (factory != null)
+            {
+                var param = factory.GetModelByException(exception);
+                PostClient.Instance.Post(param, factory._dbFolder);
+            }
+            else
+            {
+                if (OutPutWindow.IsDebugModel)
+                    OutPutWindow.AddDebugInfo("Warning ----------------- 在发送请求前，请确保AppLauch");
+            }
         }
 
         /// <summary>
@@ -365,8 +373,16 @@ namespace DradaVio
         /// <param name="exception"></param>
         public void ReportFormalException(string exception,string className,string funcName,string code)
         {
-            var param = factory.GetModelByFormalException(exception,className,funcName,code);
-            PostClient.Instance.Post(param, factory._dbFolder);
+            if (factory != null)
+            {
+                var param = factory.GetModelByFormalException(exception,className,funcName,code);
+                PostClient.Instance.Post(param, factory._dbFolder);
+            }
+            else
+            {
+                if (OutPutWindow.IsDebugModel)
+                    OutPutWindow.AddDebugInfo("Warning ----------------- 在发送请求前，请确保AppLauch");
+            }
         }
 
         /// <summary>
@@ -399,8 +415,16 @@ namespace DradaVio
 
         public void ReportCustomEvent(string eventName, List<KeyValuePair<string, object>> eventParams)
         {
-            var param = factory.GetModelByCustomEvent(eventName, eventParams);
-            PostClient.Instance.Post(param, factory._dbFolder);
+            if (factory != null)
+            {
+                var param = factory.GetModelByCustomEvent(eventName, eventParams);
+                PostClient.Instance.Post(param, factory._dbFolder);
+            }
+            else
+            {
+                if (OutPutWindow.IsDebugModel)
+                    OutPutWindow.AddDebugInfo("Warning ----------------- 在发送请求前，请确保AppLauch");
+            }
         }
 
         internal void ReportExceptionToGA(string gaAppName,string gaAppUAID, Exception obj)
