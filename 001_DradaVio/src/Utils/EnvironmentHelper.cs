@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 
 namespace DradaVio.Utils
 {
@@ -16,7 +17,8 @@ namespace DradaVio.Utils
 
         private static void SystemEvents_TimeChanged(object sender, EventArgs e)
         {
-            SetRealTimeDiff();
+            // 网络对时可能阻塞数秒，不在系统事件线程上执行
+            Task.Run(() => SetRealTimeDiff());
         }
 
         private static void SetRealTimeDiff()
