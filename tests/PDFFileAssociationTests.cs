@@ -7,12 +7,14 @@ using Xunit;
 namespace Tests
 {
     // Works on HKEY_CLASSES_ROOT (Mono's own registry here); each test removes the keys it made.
+    // Main runs in a temporary working folder, and the program's own folder is where the editor is.
     public class PDFFileAssociationTests : IDisposable
     {
         const string Extension = ".pdf";
         const string ProgId = "PDFEditor.pdf";
         readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
         readonly string startFolder = Environment.CurrentDirectory;
+        static readonly string Editor = AppDomain.CurrentDomain.BaseDirectory + "PDFEditor.WPF.exe";
 
         public PDFFileAssociationTests() => RemoveAssociation();
 
@@ -38,33 +40,32 @@ namespace Tests
         }
 
         [Fact]
-        public void FirstRunAssociatesPdfWithTheEditorInTheCurrentFolder()
+        public void FirstRunAssociatesPdfWithTheEditorInTheProgramsFolderWhateverTheWorkingFolder()
         {
             Assert.Equal(1, RunMainInFolder());
 
             Assert.Equal(ProgId, Value(Extension));
             Assert.Equal("PDF文件", Value(ProgId));
-            Assert.Equal(folder + "\\pdfAssociation.ico", Value(ProgId + "\\DefaultIcon"));
+            Assert.Equal(AppDomain.CurrentDomain.BaseDirectory + "pdfAssociation.ico", Value(ProgId + "\\DefaultIcon"));
             Assert.Equal("open", Value(ProgId + "\\shell"));
-            Assert.Equal("\"" + folder + "\\PDFEditor.WPF.exe\" \"%1\"", Value(ProgId + "\\shell\\open\\command"));
-            Assert.True(Program.CheckReg(Extension, folder + "\\PDFEditor.WPF.exe", ProgId));
+            Assert.Equal("\"" + Editor + "\" \"%1\"", Value(ProgId + "\\shell\\open\\command"));
+            Assert.True(Program.CheckReg(Extension, Editor, ProgId));
         }
 
         [Fact]
         public void AnAssociationInPlaceIsKeptAndOneForAnotherProgramIsRewritten()
         {
-            var exe = folder + "\\PDFEditor.WPF.exe";
-            Program.SaveReg(Extension, exe, ProgId, "kept.ico", "kept");
+            Program.SaveReg(Extension, Editor, ProgId, "kept.ico", "kept");
 
             RunMainInFolder();
             Assert.Equal("kept", Value(ProgId));
 
             Program.SaveReg(Extension, "other.exe", ProgId, "kept.ico", "kept");
-            Assert.False(Program.CheckReg(Extension, exe, ProgId));
+            Assert.False(Program.CheckReg(Extension, Editor, ProgId));
 
             RunMainInFolder();
             Assert.Equal("PDF文件", Value(ProgId));
-            Assert.True(Program.CheckReg(Extension, exe, ProgId));
+            Assert.True(Program.CheckReg(Extension, Editor, ProgId));
         }
 
         [Fact]

@@ -12,9 +12,9 @@ namespace PDFFileAssociation
         static int Main(string[] args)
         {
             string[] FileSuffixName = { ".pdf" };
-            string FilePath = System.Environment.CurrentDirectory + "" + "\\PDFEditor.WPF.exe";
+            string FilePath = AppDomain.CurrentDomain.BaseDirectory + "PDFEditor.WPF.exe";
             string[] ExeName = { "PDFEditor.pdf" };
-            string[] FileIconPath = { Environment.CurrentDirectory + "" + "\\pdfAssociation.ico" };
+            string[] FileIconPath = { AppDomain.CurrentDomain.BaseDirectory + "pdfAssociation.ico" };
             string[] FileTypeName = { "PDF文件" };
             
             if (!CheckReg(FileSuffixName[0], FilePath, ExeName[0]))
