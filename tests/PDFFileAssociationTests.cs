@@ -29,6 +29,7 @@ namespace Tests
         {
             Registry.ClassesRoot.DeleteSubKeyTree(Extension, false);
             Registry.ClassesRoot.DeleteSubKeyTree(ProgId, false);
+            Registry.ClassesRoot.DeleteSubKeyTree("pdffile", false);
         }
 
         static object Value(string key) => Registry.ClassesRoot.OpenSubKey(key)?.GetValue("");
@@ -79,8 +80,8 @@ namespace Tests
 
             Program.SetFileOpenApp(Extension, "editor.exe", "a.ico");
             Assert.Equal("pdffile", Value(Extension));
-            Assert.Equal("a.ico", Value(Extension + "\\pdffile\\DefaultIcon"));
-            Assert.Equal("editor.exe \"%1\"", Value(Extension + "\\pdffile\\shell\\open\\command"));
+            Assert.Equal("a.ico", Value("pdffile\\DefaultIcon"));
+            Assert.Equal("editor.exe \"%1\"", Value("pdffile\\shell\\open\\command"));
         }
     }
 }

@@ -40,7 +40,7 @@ namespace PDFFileAssociation
             {
                 var filetype = fileExtension.Substring(1) + "file";
                 subKey.SetValue(null, filetype, RegistryValueKind.String);
-                using (RegistryKey newkeytypef = subKey.CreateSubKey(filetype))
+                using (RegistryKey newkeytypef = Registry.ClassesRoot.CreateSubKey(filetype))
                 {
                     using (RegistryKey newkeytypeficon = newkeytypef.CreateSubKey(@"DefaultIcon"))
                     {
