@@ -150,6 +150,7 @@ namespace PDFFileAssociation
                     TempString = R.GetValue("").ToString();
                     if (TempString == FileName)
                     {
+                        R.Close();
                         R = Reg.OpenSubKey(FileName + "\\shell\\open\\command");
                         if (R != null)
                         {
@@ -165,6 +166,8 @@ namespace PDFFileAssociation
                     }
                 }
             }
+            R?.Close();
+            Reg.Close();
             return Result;
         }
     }
