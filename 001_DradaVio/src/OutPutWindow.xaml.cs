@@ -16,7 +16,7 @@ namespace DradaVio
         public OutPutWindow()
         {
             InitializeComponent();
-            this.Loaded += MainWindow_Loaded;
+            this.Loaded += OutPutWindow_Loaded;
         }
 
         public static bool IsDebugModel { get{
@@ -42,7 +42,7 @@ namespace DradaVio
         }
 
 
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private void OutPutWindow_Loaded(object sender, RoutedEventArgs e)
         {
             lb.ItemsSource = debugInfo;
         }
