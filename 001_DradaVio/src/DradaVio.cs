@@ -278,7 +278,7 @@ namespace DradaVio
         Utils.BelviLixParamFactory factory;
         public void ReportAppLaunch(string appName, string appVersion, string channelName, long firstInstall, long lastUpdate, string dbFolderName, bool isVip,bool isActiveTag)
         {
-            factory = new BelviLixParamFactory(appName, appVersion, channelName.ToString(), firstInstall, lastUpdate,isVip, dbFolderName,isActiveTag);
+            factory = new BelviLixParamFactory(appName, appVersion, channelName, firstInstall, lastUpdate,isVip, dbFolderName,isActiveTag);
 
             var parm = factory.GetModelByLaunchEvent();
             PostClient.Instance.Post(parm,dbFolderName);

@@ -44,7 +44,7 @@ namespace PDFFileAssociation
                 {
                     using (RegistryKey newkeytypeficon = newkeytypef.CreateSubKey(@"DefaultIcon"))
                     {
-                        newkeytypeficon.SetValue(null, (object)fileIconPath);
+                        newkeytypeficon.SetValue(null, fileIconPath);
                     }
 
                     using (RegistryKey newkeytypefshell = newkeytypef.CreateSubKey(@"shell"))

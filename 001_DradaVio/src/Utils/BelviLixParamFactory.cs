@@ -84,7 +84,7 @@ namespace DradaVio.Utils
             if (IsGuidByReg(macaddress))
                 return macaddress;
             Int64 v1 = Convert.ToInt64(String.Join("", macaddress.Split(':')), 16);
-            Guid guid = new Guid((uint)v1, (ushort)(byte)v1, (ushort)(byte)v1, (byte)v1, (byte)v1, (byte)v1, (byte)v1, (byte)v1, (byte)v1, (byte)v1, (byte)v1);
+            Guid guid = new Guid((uint)v1, (byte)v1, (byte)v1, (byte)v1, (byte)v1, (byte)v1, (byte)v1, (byte)v1, (byte)v1, (byte)v1, (byte)v1);
             return guid.ToString();
         }
         private static bool IsGuidByReg(string strSrc)
@@ -351,7 +351,7 @@ namespace DradaVio.Utils
                 PurchaseMode = channel,
                 PurchaseTime = 1,
                 PurchaseSource= purchaseSource,
-                PurchaseLength = category.ToString(),
+                PurchaseLength = category,
                 PurchaseState = suc ? "success" : "cancel",
                 PurchaseType = "normal",
                 PurchaseOrder = orderNo,

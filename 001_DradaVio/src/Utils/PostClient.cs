@@ -257,7 +257,7 @@ namespace DradaVio.Utils
             }
             else
             {
-                return Compress(Encoding.UTF8.GetBytes(rawString.ToString()));
+                return Compress(Encoding.UTF8.GetBytes(rawString));
             }
         }
         public static byte[] Compress(byte[] rawData)
