@@ -142,7 +142,7 @@ namespace DradaVio
         /// </summary>
         /// <param name="exception"></param>
         [Obsolete("后台重新定义了的异常的字段,老的方式已经不在适用，请更换为 ReportFormalException ",false)]
-        public static void ReportException(System.Exception exception)
+        public static void ReportException(Exception exception)
         {
             var message = string.Empty;
             while (exception != null)
@@ -171,7 +171,7 @@ namespace DradaVio
         /// <param name="className">传递当前类的名称</param>
         /// <param name="func">传递当前方法名称</param>
         /// <param name="code">传递一段对应的代码</param>
-        public static void ReportFormalException(System.Exception exception, string className = null, string func = null, string code = null)
+        public static void ReportFormalException(Exception exception, string className = null, string func = null, string code = null)
         {
             var message = string.Empty;
             while (exception != null)
@@ -275,7 +275,7 @@ namespace DradaVio
 
     internal class DradaVioServer
     {
-        Utils.BelviLixParamFactory factory;
+        BelviLixParamFactory factory;
         public void ReportAppLaunch(string appName, string appVersion, string channelName, long firstInstall, long lastUpdate, string dbFolderName, bool isVip,bool isActiveTag)
         {
             factory = new BelviLixParamFactory(appName, appVersion, channelName, firstInstall, lastUpdate,isVip, dbFolderName,isActiveTag);

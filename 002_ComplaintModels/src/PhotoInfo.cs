@@ -147,12 +147,12 @@ namespace Complaint.Models
         /// fixed after that.
         /// </summary>
         public DateTime CreateTime { get; private set; } = DateTime.Now;
-        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        public event PropertyChangedEventHandler PropertyChanged;
         public void RaisePropertyChanged(string propertyName)
         {
             // The null-conditional call reads the handler once, so with no subscribers nothing is
             // raised and no null error occurs.
-            PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

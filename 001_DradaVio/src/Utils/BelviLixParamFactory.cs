@@ -115,9 +115,9 @@ namespace DradaVio.Utils
         /// with later sections unset. For example, if LocalInfoReader throws, UserInfo and
         /// DeviceInfo stay null.
         /// </summary>
-        private DradaVio.MsgModels.BelviLixAnalysisParamModel GetStandardModel()
+        private BelviLixAnalysisParamModel GetStandardModel()
         {
-            BelviLixAnalysisParamModel belviLixParam = new DradaVio.MsgModels.BelviLixAnalysisParamModel();
+            BelviLixAnalysisParamModel belviLixParam = new BelviLixAnalysisParamModel();
             try
             {
                 // Each character of MAC address plus app name is narrowed to its low byte, then
@@ -125,7 +125,7 @@ namespace DradaVio.Utils
                 // "QUJ4". Non-ASCII characters lose their high byte.
                 belviLixParam.UserID = Convert.ToBase64String((LocalInfoReader.Instance.MACAddress + _appName).Select(v => (byte)v).ToArray());
                 belviLixParam.ChannelName = _channelName;
-                belviLixParam.AppInfo = new DradaVio.MsgModels.BelviLixAnalysisParamModel.AppInfoModel()
+                belviLixParam.AppInfo = new BelviLixAnalysisParamModel.AppInfoModel()
                 {
                     AppName = _appName,
                     AppVersionCode = _appVersion,
@@ -135,7 +135,7 @@ namespace DradaVio.Utils
                     IsGenuine = true,
                     SignMd5 = GetMD5WithString(_appName)
                 };
-                belviLixParam.UserInfo = new DradaVio.MsgModels.BelviLixAnalysisParamModel.UserInfoModel()
+                belviLixParam.UserInfo = new BelviLixAnalysisParamModel.UserInfoModel()
                 {
                     UserIP = LocalInfoReader.Instance.IPAddress,
                     IsVip = _isVip,
@@ -144,7 +144,7 @@ namespace DradaVio.Utils
 
                 // DeviceID and OAID both carry MACAddress, which may be the product UUID fallback
                 // rather than a hardware address.
-                belviLixParam.DeviceInfo = new DradaVio.MsgModels.BelviLixAnalysisParamModel.DeviceInfoModel()
+                belviLixParam.DeviceInfo = new BelviLixAnalysisParamModel.DeviceInfoModel()
                 {
                     DeviceID = LocalInfoReader.Instance.MACAddress,
                     OAID = LocalInfoReader.Instance.MACAddress, //主要是IMEI或者MAC地址
@@ -167,7 +167,7 @@ namespace DradaVio.Utils
                 };
 
 
-                belviLixParam.GeoInfo = new DradaVio.MsgModels.BelviLixAnalysisParamModel.GeoInfoModel()
+                belviLixParam.GeoInfo = new BelviLixAnalysisParamModel.GeoInfoModel()
                 {
                     Zone = LocalInfoReader.Instance.TimeZone,
                     Country = LocalInfoReader.Instance.Country,
@@ -183,7 +183,7 @@ namespace DradaVio.Utils
         /// A launch record reports the install time as both FirstInstall and FirstLauch. Its own
         /// counter is keyed "wm_launch_event".
         /// </summary>
-        public DradaVio.MsgModels.BelviLixAnalysisParamModel GetModelByLaunchEvent()
+        public BelviLixAnalysisParamModel GetModelByLaunchEvent()
         {
             // DateTime.Now has local Kind, and DateTimeOffset keeps its local offset, so the Unix
             // seconds describe the true instant whatever the local time zone.
@@ -194,7 +194,7 @@ namespace DradaVio.Utils
             belviLixParam.SessionID = session;
             belviLixParam.EventName = "wm_launch_event";
             belviLixParam.EventTime = now;
-            belviLixParam.EventParam = new DradaVio.MsgModels.WMLaunchEventParamModel()
+            belviLixParam.EventParam = new WMLaunchEventParamModel()
             {
                 FirstInstall = _firstInstall,
                 FirstLauch = _firstInstall,
@@ -218,13 +218,13 @@ namespace DradaVio.Utils
         /// <summary>
         /// Wraps a free-text error message in a "WinExceptionEvent" record with its own counter.
         /// </summary>
-        public DradaVio.MsgModels.BelviLixAnalysisParamModel GetModelByException(string exception)
+        public BelviLixAnalysisParamModel GetModelByException(string exception)
         {
             BelviLixAnalysisParamModel belviLixParam = GetStandardModel();
             belviLixParam.SessionID = session;
             belviLixParam.EventName = "WinExceptionEvent";
             belviLixParam.EventTime = new DateTimeOffset(DateTime.Now).ToUnixTimeSeconds();
-            belviLixParam.EventParam = new DradaVio.MsgModels.WinExceptionEventParamModel()
+            belviLixParam.EventParam = new WinExceptionEventParamModel()
             {
                 ErrorMsg = exception,
                 SerialNo = DBHelper.GetUpdateSerialNo(belviLixParam.EventName, _dbFolder, _appVersion),
@@ -238,7 +238,7 @@ namespace DradaVio.Utils
         /// Builds an "expt" record. Type is always "1", funcName goes into Position, the exception
         /// text goes into StackMsg, and code is passed through unchanged.
         /// </summary>
-        public DradaVio.MsgModels.BelviLixAnalysisParamModel GetModelByFormalException(string exception, string className,string funcName,string code)
+        public BelviLixAnalysisParamModel GetModelByFormalException(string exception, string className,string funcName,string code)
         {
             BelviLixAnalysisParamModel belviLixParam = GetStandardModel();
             belviLixParam.SessionID = session;
@@ -257,13 +257,13 @@ namespace DradaVio.Utils
             };
             return belviLixParam;
         }
-        public DradaVio.MsgModels.BelviLixAnalysisParamModel GetModelByPageLoaded(string pageName)
+        public BelviLixAnalysisParamModel GetModelByPageLoaded(string pageName)
         {
             BelviLixAnalysisParamModel belviLixParam = GetStandardModel();
             belviLixParam.SessionID = session;
             belviLixParam.EventName = "page_event";
             belviLixParam.EventTime = new DateTimeOffset(DateTime.Now).ToUnixTimeSeconds();
-            belviLixParam.EventParam = new DradaVio.MsgModels.PageEventParamModel()
+            belviLixParam.EventParam = new PageEventParamModel()
             {
                 PageURL = pageName,
                 SerialNo = DBHelper.GetUpdateSerialNo(belviLixParam.EventName, _dbFolder, _appVersion),
@@ -278,13 +278,13 @@ namespace DradaVio.Utils
         /// counts its own sequence. PostClient.Send later merges paramPairs into the event
         /// parameter JSON object.
         /// </summary>
-        public DradaVio.MsgModels.BelviLixAnalysisParamModel GetModelByCustomEvent(string eventName, List<KeyValuePair<string, object>> paramPairs)
+        public BelviLixAnalysisParamModel GetModelByCustomEvent(string eventName, List<KeyValuePair<string, object>> paramPairs)
         {
             BelviLixAnalysisParamModel belviLixParam = GetStandardModel();
             belviLixParam.SessionID = session;
             belviLixParam.EventName = eventName;
             belviLixParam.EventTime = new DateTimeOffset(DateTime.Now).ToUnixTimeSeconds();
-            var eventParam = new DradaVio.MsgModels.CustomEventParamModel()
+            var eventParam = new CustomEventParamModel()
             {
                 SerialNo = DBHelper.GetUpdateSerialNo(belviLixParam.EventName, _dbFolder, _appVersion),
                 TotalCount = DBHelper.GetUpdateSerialNo("TotalCount", _dbFolder, _appVersion),
@@ -298,13 +298,13 @@ namespace DradaVio.Utils
         /// The name "Health" is what PostClient.Post checks to treat a record as a heartbeat, whose
         /// outcome goes to SucHeart instead of being saved on failure.
         /// </summary>
-        public DradaVio.MsgModels.BelviLixAnalysisParamModel GetModelByHeartBeat()
+        public BelviLixAnalysisParamModel GetModelByHeartBeat()
         {
             BelviLixAnalysisParamModel belviLixParam = GetStandardModel();
             belviLixParam.SessionID = session;
             belviLixParam.EventName = "Health";
             belviLixParam.EventTime = new DateTimeOffset(DateTime.Now).ToUnixTimeSeconds();
-            belviLixParam.EventParam = new DradaVio.MsgModels.HeartBeatEventParamModel()
+            belviLixParam.EventParam = new HeartBeatEventParamModel()
             {
                 SerialNo = DBHelper.GetUpdateSerialNo(belviLixParam.EventName, _dbFolder, _appVersion),
                 TotalCount = DBHelper.GetUpdateSerialNo("TotalCount", _dbFolder, _appVersion),
@@ -323,7 +323,7 @@ namespace DradaVio.Utils
         /// <param name="orderNo">订单号</param>
         /// <param name="suc">是否成功</param>
         /// <param name="purchaseSource">购买来源</param>
-        public DradaVio.MsgModels.BelviLixAnalysisParamModel GetModelByPurchase(string category, int amount, string unit,
+        public BelviLixAnalysisParamModel GetModelByPurchase(string category, int amount, string unit,
            string channel, string orderNo, bool suc,string purchaseSource)
         {
             // The record's IsVip is replaced by the purchase outcome, for this record only; _isVip
@@ -344,7 +344,7 @@ namespace DradaVio.Utils
             belviLixParam.EventTime = new DateTimeOffset(DateTime.Now).ToUnixTimeSeconds();
             // PurchaseTime is always 1 and PurchaseType is always "normal". The category text goes
             // into PurchaseLength. suc selects "success" or "cancel".
-            belviLixParam.EventParam = new DradaVio.MsgModels.PurchaseEventParamModel()
+            belviLixParam.EventParam = new PurchaseEventParamModel()
             {
                 PurchaseAmount = amount,
                 PurchaseUnit = unit,

@@ -151,7 +151,7 @@ namespace DradaVio.Utils
 
             // BaseUtcOffset ignores daylight saving, so a zone at UTC-5 always yields "-05:00:00"
             // and one at UTC+8 yields "08:00:00".
-            TimeZone = System.TimeZoneInfo.Local.BaseUtcOffset.ToString();
+            TimeZone = TimeZoneInfo.Local.BaseUtcOffset.ToString();
             Language = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
             // Country holds the full culture name such as "en-US", while Language keeps only the
             // two-letter part such as "en".
@@ -161,7 +161,7 @@ namespace DradaVio.Utils
             // The two integer divisions truncate bytes to MiB, then the double division gives GiB,
             // which is rounded up. For example, 17,045,651,456 bytes gives 16,256 MiB, which is
             // 15.875 GiB, stored as "16GB". A size of 0 gives "0GB".
-            PhysicalMemory = System.Math.Ceiling(TotalPhysicalMemory / 1024UL / 1024UL / 1024d) + "GB";
+            PhysicalMemory = Math.Ceiling(TotalPhysicalMemory / 1024UL / 1024UL / 1024d) + "GB";
             DeviceModels = Model;
             IPAddress = ip;
             DeviceBrand = Manufacture;
