@@ -284,14 +284,13 @@ namespace DradaVio.Utils
             belviLixParam.SessionID = session;
             belviLixParam.EventName = eventName;
             belviLixParam.EventTime = new DateTimeOffset(DateTime.Now).ToUnixTimeSeconds();
-            var eventParam = new CustomEventParamModel()
+            belviLixParam.EventParam = new CustomEventParamModel()
             {
                 SerialNo = DBHelper.GetUpdateSerialNo(belviLixParam.EventName, _dbFolder, _appVersion),
                 TotalCount = DBHelper.GetUpdateSerialNo("TotalCount", _dbFolder, _appVersion),
                 Param = paramPairs,
                 Active_Tag = _isActiveTag ? "yes" : "no"
             };
-            belviLixParam.EventParam = eventParam;
             return belviLixParam;
         }
         /// <summary>

@@ -104,7 +104,6 @@ namespace DradaVio.Utils
                     // That is why callers ask for ulong for TotalPhysicalMemory and uint for
                     // screen sizes. Any other T lands in the InvalidCastException branch.
                     tReturn = (T) tempReturn;
-                    manObj.Dispose();
                     return tReturn;
                 }
 
