@@ -13,13 +13,13 @@ namespace PDFFileAssociation
         {
             string[] FileSuffixName = { ".pdf" };
             string FilePath = AppDomain.CurrentDomain.BaseDirectory + "PDFEditor.WPF.exe";
-            string[] ExeName = { "PDFEditor.pdf" };
+            string[] ProgID = { "PDFEditor.pdf" };
             string[] FileIconPath = { AppDomain.CurrentDomain.BaseDirectory + "pdfAssociation.ico" };
             string[] FileTypeName = { "PDF文件" };
             
-            if (!CheckReg(FileSuffixName[0], FilePath, ExeName[0]))
+            if (!CheckReg(FileSuffixName[0], FilePath, ProgID[0]))
             {
-                SaveReg(FileSuffixName[0], FilePath, ExeName[0], FileIconPath[0], FileTypeName[0]);
+                SaveReg(FileSuffixName[0], FilePath, ProgID[0], FileIconPath[0], FileTypeName[0]);
             }
             return 1;
         }
@@ -62,7 +62,7 @@ namespace PDFFileAssociation
         }
 
         // 保存文件关联
-        public static void SaveReg(string FileSuffixName, string FilePath, string FileName, string FileIconPath, string FileTypeName)
+        public static void SaveReg(string FileSuffixName, string FilePath, string ProgID, string FileIconPath, string FileTypeName)
         {
             string RegPath = null;
 
@@ -70,32 +70,32 @@ namespace PDFFileAssociation
             FilePath = "\"" + FilePath + "\" \"%1\"";
             RegistryKey Reg = Registry.ClassesRoot.OpenSubKey("", true);
 
-            RegistryKey R = Reg.OpenSubKey(FileName, true);
+            RegistryKey R = Reg.OpenSubKey(ProgID, true);
 
             // 设置关联扩展名
             Reg.CreateSubKey(FileSuffixName);
             R = Reg.OpenSubKey(FileSuffixName, true);
-            R.SetValue("", FileName);
+            R.SetValue("", ProgID);
 
             // 设置文件描述
-            Reg.CreateSubKey(FileName);
-            R = Reg.OpenSubKey(FileName, true);
+            Reg.CreateSubKey(ProgID);
+            R = Reg.OpenSubKey(ProgID, true);
             R.SetValue("", FileTypeName);
 
             // 设置文件的图标
-            RegPath = FileName + "\\DefaultIcon";
+            RegPath = ProgID + "\\DefaultIcon";
             Reg.CreateSubKey(RegPath);
             R = Reg.OpenSubKey(RegPath, true);
             R.SetValue("", FileIconPath);
 
             // 设置文件右键
-            RegPath = FileName + "\\shell";
+            RegPath = ProgID + "\\shell";
             Reg.CreateSubKey(RegPath);
             R = Reg.OpenSubKey(RegPath, true);
             R.SetValue("", "open");
 
             // 设置打开文件的方式
-            RegPath = FileName + "\\shell\\open\\command";
+            RegPath = ProgID + "\\shell\\open\\command";
             Reg.CreateSubKey(RegPath);
             R = Reg.OpenSubKey(RegPath, true);
             R.SetValue("", FilePath);
@@ -103,32 +103,32 @@ namespace PDFFileAssociation
         }
 
         // 删除文件关联
-        public static void DelReg(string FileSuffixName, string FilePath, string FileName, string FileIconPath, string FileTypeName)
+        public static void DelReg(string FileSuffixName, string FilePath, string ProgID, string FileIconPath, string FileTypeName)
         {
             string RegPath = null;
             RegistryKey Reg = Registry.ClassesRoot.OpenSubKey("", true);
-            RegistryKey R = Reg.OpenSubKey(FileName);
+            RegistryKey R = Reg.OpenSubKey(ProgID);
             Reg.CreateSubKey(FileSuffixName);
             R = Reg.OpenSubKey(FileSuffixName, true);
             R.SetValue("", "");
 
-            Reg.CreateSubKey(FileName);
-            R = Reg.OpenSubKey(FileName, true);
+            Reg.CreateSubKey(ProgID);
+            R = Reg.OpenSubKey(ProgID, true);
             R.SetValue("", "");
 
-            RegPath = FileName + "\\DefaultIcon";
+            RegPath = ProgID + "\\DefaultIcon";
             Reg.CreateSubKey(RegPath);
             R = Reg.OpenSubKey(RegPath, true);
             R.SetValue("", "");
 
             // 设置文件右键
-            RegPath = FileName + "\\shell";
+            RegPath = ProgID + "\\shell";
             Reg.CreateSubKey(RegPath);
             R = Reg.OpenSubKey(RegPath, true);
             R.SetValue("", "");
 
             // 设置打开文件的方式
-            RegPath = FileName + "\\shell\\open\\command";
+            RegPath = ProgID + "\\shell\\open\\command";
             Reg.CreateSubKey(RegPath);
             R = Reg.OpenSubKey(RegPath, true);
             R.SetValue("", "");
@@ -136,7 +136,7 @@ namespace PDFFileAssociation
         }
 
         // 检查程序默认是否为pdf编辑器
-        public static bool CheckReg(string FileSuffixName, string FilePath, string FileName)
+        public static bool CheckReg(string FileSuffixName, string FilePath, string ProgID)
         {
             bool Result = false;
             string TempString = null;
@@ -148,10 +148,10 @@ namespace PDFFileAssociation
                 if (R.GetValue("") != null)
                 {
                     TempString = R.GetValue("").ToString();
-                    if (TempString == FileName)
+                    if (TempString == ProgID)
                     {
                         R.Close();
-                        R = Reg.OpenSubKey(FileName + "\\shell\\open\\command");
+                        R = Reg.OpenSubKey(ProgID + "\\shell\\open\\command");
                         if (R != null)
                         {
                             if (R.GetValue("") != null)

@@ -79,7 +79,7 @@ namespace DradaVio.Utils
             }
         }
 
-        private static string MACAddressToInt(string macaddress)
+        private static string MACAddressToGuid(string macaddress)
         {
             if (IsGuidByReg(macaddress))
                 return macaddress;
